@@ -83,8 +83,7 @@ public class operation
             }
             cmd = new OracleCommand(sqlst, con);
             // The reader keeps the connection busy until the caller closes it.
-            OracleDataReader dr = cmd.ExecuteReader();
-            return dr;
+            return cmd.ExecuteReader();
         
     }
 
@@ -94,8 +93,7 @@ public class operation
             con.Open();
         cmd = new OracleCommand(sqin, con);
         // The row count from ExecuteNonQuery is returned as a double.
-        double nun = cmd.ExecuteNonQuery();
-        return nun;
+        return cmd.ExecuteNonQuery();
     }
 
     public void sqinsert(string sqin)
